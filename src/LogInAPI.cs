@@ -9,6 +9,8 @@ using UnityEngine;
 public abstract class BaseHttpAPI<T> : BaseSingleton<T> where T : Component
 {
     private HttpClient client = new HttpClient();
+    [SerializeField] string m_authURL = "https://auth.survival-arena.example/api/authenticate1";
+    [SerializeField] string m_gameApiURL = "https://gameapi.survival-arena.example/";
 
     protected async Task<LoginEntity> PostAuth(object body)
     {
@@ -18,7 +20,7 @@ public abstract class BaseHttpAPI<T> : BaseSingleton<T> where T : Component
             var request = new HttpRequestMessage()
             {
                 Method = HttpMethod.Post,
-                RequestUri = new Uri("https://auth.survival-arena.example/api/authenticate1"),
+                RequestUri = new Uri(m_authURL),
 
                 Content = new StringContent(JsonUtility.ToJson(body), Encoding.UTF8, "application/json")
             };
@@ -44,7 +46,7 @@ public abstract class BaseHttpAPI<T> : BaseSingleton<T> where T : Component
             var request = new HttpRequestMessage()
             {
                 Method = HttpMethod.Post,
-                RequestUri = new Uri("https://gameapi.survival-arena.example/" + name),
+                RequestUri = new Uri(m_gameApiURL + name),
 
                 Content = new StringContent(JsonUtility.ToJson(body), Encoding.UTF8, "application/json")
             };
