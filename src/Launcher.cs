@@ -153,7 +153,7 @@ public class Launcher : MonoBehaviour
 
     public void RunAsAdministrator()
     {
-        var startInfo = new ProcessStartInfo(Environment.ProcessPath) { UseShellExecute = true, Verb = "runas" };
+        var startInfo = new ProcessStartInfo(Environment.ProcessPath) { UseShellExecute = true, Verb = OperatingSystem.IsWindows() ? "runas" : "" };
         foreach (var argument in Environment.GetCommandLineArgs().Skip(1))
             startInfo.ArgumentList.Add(argument);
         Process.Start(startInfo);
