@@ -31,6 +31,7 @@ public class Launcher : MonoBehaviour
     [SerializeField] GameObject m_btnNo;
 
     private string VersionFile => Path.Combine(fileAddress, GameController.key + ".txt");
+    private static string LocationFile => Path.Combine(Application.persistentDataPath, locationFile);
     private static string LauncherUpdateFolder => Path.Combine(Application.persistentDataPath, launcherUpdateFolder);
 
     private void Awake()
@@ -38,8 +39,7 @@ public class Launcher : MonoBehaviour
         btnConfirm = m_btnConfirm;
         btnYes = m_btnYes;
         btnNo = m_btnNo;
-        var savedLocation = Path.Combine(Application.persistentDataPath, locationFile);
-        fileAddress = File.Exists(savedLocation) ? File.ReadAllText(savedLocation) : Path.Combine(Application.persistentDataPath, "Game");
+        fileAddress = File.Exists(LocationFile) ? File.ReadAllText(LocationFile) : Path.Combine(Application.persistentDataPath, "Game");
     }
 
     public void SetGameVersionFromText()
@@ -70,7 +70,7 @@ public class Launcher : MonoBehaviour
         if (save)
         {
             Directory.CreateDirectory(Application.persistentDataPath);
-            File.WriteAllText(Path.Combine(Application.persistentDataPath, locationFile), path);
+            File.WriteAllText(LocationFile, path);
         }
     }
 
