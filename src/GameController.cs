@@ -277,7 +277,7 @@ public class GameController : MonoBehaviour
 
     async void ChangeLocationInstall()
     {
-        var paths = SFB.StandaloneFileBrowser.OpenFolderPanel("", game.fileAddress, true);
+        var paths = SFB.StandaloneFileBrowser.OpenFolderPanel("", game.fileAddress, false);
         string targetPath = "";
         foreach (var path in paths)
         {

@@ -16,7 +16,7 @@ public abstract class BaseHttpAPI<T> : BaseSingleton<T> where T : Component
     {
         try
         {
-            client = new HttpClient();
+            client ??= new HttpClient();
             var request = new HttpRequestMessage()
             {
                 Method = HttpMethod.Post,
