@@ -34,6 +34,15 @@ public class LauncherTests
         File.WriteAllText(Path.Combine(install, "version.txt"), version);
     }
 
+    // Waits until the folder's check has ended, so that it can't reach the next scene.
+    void ChooseFolder(string answer)
+    {
+        GameController.txtGameInfo.text = "";
+        Console.SetIn(new StringReader(answer + "\n"));
+        scene.Click("folder");
+        World.WaitFor(() => GameController.txtGameInfo.text != "");
+    }
+
     void WaitForMainButton(string text) => World.WaitFor(() => GameController.txtMainButton.text == text && GameController.btnMainButton.interactable);
 
     [Fact]
@@ -155,13 +164,11 @@ public class LauncherTests
         Launch("1.2.0", "1.0.0");
         WaitForMainButton("PLAY");
         var chosen = World.NewFolder();
-        Console.SetIn(new StringReader(chosen + "\n"));
-        scene.Click("folder");
+        ChooseFolder(chosen);
         WaitForMainButton("INSTALL GAME");
         Assert.EndsWith("Install Path:\n" + chosen, GameController.txtGameInfo.text);
 
-        Console.SetIn(new StringReader("\n"));
-        scene.Click("folder");
+        ChooseFolder("");
         Assert.Equal(chosen, scene.launcher.fileAddress);
 
         Launch("1.2.0", "1.0.0");
@@ -182,8 +189,7 @@ public class LauncherTests
         Assert.False(GameController.objError.activeSelf);
 
         // Not even root may write under /sys.
-        Console.SetIn(new StringReader("/sys/launcher-test\n"));
-        scene.Click("folder");
+        ChooseFolder("/sys/launcher-test");
         WaitForMainButton("INSTALL GAME");
         scene.Click("main");
         Assert.True(GameController.objError.activeSelf);
