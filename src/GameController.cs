@@ -256,7 +256,7 @@ public class GameController : MonoBehaviour
         }
         else if (hasUpdateLauncher)
         {
-            game.InstallLaucnher();
+            game.InstallLauncher();
         }
         btnUpdateLauncherButton.interactable = false;
         btnMainButton.interactable = false;

@@ -114,7 +114,7 @@ public class Launcher : MonoBehaviour
         GameController.Refresh();
     }
 
-    public void InstallLaucnher()
+    public void InstallLauncher()
     {
         GameController.loadingLauncherBar.gameObject.SetActive(true);
         var zip = Path.Combine(Application.persistentDataPath, "launcher.zip");
