@@ -8,8 +8,8 @@ using UnityEngine.UI;
 public class GameController : MonoBehaviour
 {
     public static string key = "version";
-    private static string pathGameUpdate = $"api/game/v1/check_update";
-    private static string pathLauncherUpdate = $"api/game/v1/check_version_launcher";
+    private static string pathGameUpdate = "api/game/v1/check_update";
+    private static string pathLauncherUpdate = "api/game/v1/check_version_launcher";
     public static Launcher game;
 
     public static Text txtMainButton;
@@ -74,7 +74,7 @@ public class GameController : MonoBehaviour
         btnChooseLocation = m_btnChooseLocation;
         objError = m_objError;
         txtError = m_txtError;
-        game = m_game;;
+        game = m_game;
 		btnMainButton.interactable = false;
     }
 
