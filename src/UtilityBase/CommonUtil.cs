@@ -175,10 +175,10 @@ namespace UtilityBase
     public static string ConvertMinutesToDate(int minutes)
     {
       // For example, 1500 minutes gives "1d 1hr 0m", 90 gives "1hr 30m" and 45 gives "45m".
-      TimeSpan houres = TimeSpan.FromMinutes(Convert.ToDouble(minutes));
-      if (houres.Days > 0) return houres.ToString(@"%d'd '%h'hr '%m'm'");
-      if (houres.Hours > 0) return houres.ToString(@"%h'hr '%m'm'");
-      return houres.ToString(@"%m'm'");
+      TimeSpan duration = TimeSpan.FromMinutes(minutes);
+      if (duration.Days > 0) return duration.ToString(@"%d'd '%h'hr '%m'm'");
+      if (duration.Hours > 0) return duration.ToString(@"%h'hr '%m'm'");
+      return duration.ToString(@"%m'm'");
     }
 
     public static string ConvertMinutesToHours(int minutes)
@@ -273,7 +273,7 @@ namespace UtilityBase
       DateTime startTime = DateTime.Now;
       // A second is 10,000,000 ticks of wall-clock time, unaffected by Time.timeScale. The check
       // runs once per frame, so the action fires on the first frame after the timeout.
-      while (DateTime.Now.Ticks - startTime.Ticks <= 10000000L * timeOut)
+      while (DateTime.Now.Ticks - startTime.Ticks <= TimeSpan.TicksPerSecond * timeOut)
       {
         yield return null;
       }
@@ -319,7 +319,7 @@ namespace UtilityBase
     {
       // Includes inactive objects and assets. The hideFlags check skips hidden objects, and the
       // first name match wins.
-      Transform[] objs = Resources.FindObjectsOfTypeAll<Transform>() as Transform[];
+      Transform[] objs = Resources.FindObjectsOfTypeAll<Transform>();
       for (int i = 0; i < objs.Length; i++)
       {
         if (objs[i].hideFlags == HideFlags.None)
