@@ -72,8 +72,6 @@ public class ButtonCustom : Button
 
         m_SelectBG?.gameObject.SetActive(true);
 
-        ChangeTextColor(m_TextColorOnSelect);
-
         //Change Text Color
         ChangeTextColor(m_TextColorOnSelect);
         //Change Font
