@@ -4,8 +4,6 @@ public static class GetMacAddress
 {
     public static string GetMacAddreessFunc()
     {
-        IPGlobalProperties fixedInfo = IPGlobalProperties.GetIPGlobalProperties();
-
         NetworkInterface[] netWorks = NetworkInterface.GetAllNetworkInterfaces();
         string macAdd = "";
         foreach (NetworkInterface nw in netWorks)
@@ -14,7 +12,7 @@ public static class GetMacAddress
             string strMac = null;
             for (int i = 0; i < macByte.Length; i++)
             {
-              strMac += $"{ macByte[i].ToString("X2")}";
+              strMac += macByte[i].ToString("X2");
             if (i != macByte.Length - 1)
                 {
            
