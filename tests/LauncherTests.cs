@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The launcher's jobs through the scene as the example builds it, against the stand-in server.
+// What the launcher does, through the scene as the example builds it, against the stand-in server.
 public class LauncherTests
 {
     readonly string data = World.NewFolder();
